@@ -15,7 +15,7 @@ namespace SyvaNo.OverClock.method
         public string sAbsolutePath { get; protected set; }
         protected string sRequestData = "";
         protected string sResponseData = "";
-        private string sWebException = "";
+        protected string sWebException = "";
 
         public WebClient()
         {
