@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.Json;
 using System.Threading;
@@ -150,13 +151,17 @@ namespace Tests
         {
             content = content.Replace("{today}", Today);
             File.WriteAllText(infoFile, content);
-            int requests = server.Lines.Length;
+            // A query of this run's own, since an earlier test's request line may still be on its way.
+            string run = "run=" + Guid.NewGuid();
 
-            string output = Run(server.Url, "helpdesk", "secret", Product, "www");
+            string output = Run(server.Url + run, "helpdesk", "secret", Product, "www");
 
             Assert.StartsWith(printed, output);
             Assert.Equal(content, File.ReadAllText(infoFile));
-            Assert.Equal(requests, server.Lines.Length);
+            // The stand-in prints requests in order: once this later one is printed, any of the run's was too.
+            new HttpClient().GetAsync(server.Url + run + "&after").Wait();
+            Assert.True(server.Printed("GET /faq?" + run + "&after"));
+            Assert.Single(server.Lines, line => line.Contains(run));
         }
 
         [Theory]

@@ -14,6 +14,8 @@ namespace Tests
     {
         private readonly TextWriter console = Console.Out;
         private readonly StringWriter output = new StringWriter();
+        // Show needs an image file that exists.
+        private readonly string image = Path.GetTempFileName();
 
         public ToastNotificationTests()
         {
@@ -23,6 +25,7 @@ namespace Tests
         public void Dispose()
         {
             Console.SetOut(console);
+            File.Delete(image);
         }
 
         private string[] Lines(string action) => output.ToString().Split('\n').Where(line => line.StartsWith(action + " ")).ToArray();
@@ -39,7 +42,6 @@ namespace Tests
         public void Show_FillsAFreshTemplatePerToastAndReusesTheAppIdNotifier()
         {
             pelravelToastNotification toast = OnWindows10();
-            string image = Path.Combine(Path.GetTempPath(), "pic.png");
 
             Assert.True(toast.Show("App.A", image, "Title\\nBody\\nMore"));
             object notifier = toast.dToastNotifiers["App.A"];
@@ -58,9 +60,9 @@ namespace Tests
         public void HideToast_HidesEveryToastOfTheIdAndForgetsIt()
         {
             pelravelToastNotification toast = OnWindows10();
-            toast.Show("App.A", "/tmp/a.png", "One");
-            toast.Show("App.A", "/tmp/a.png", "Two");
-            toast.Show("App.B", "/tmp/b.png", "Three");
+            toast.Show("App.A", image, "One");
+            toast.Show("App.A", image, "Two");
+            toast.Show("App.B", image, "Three");
 
             Assert.True(toast.HideToast("App.A"));
             Assert.True(toast.HideToast("Unknown"));
@@ -76,8 +78,8 @@ namespace Tests
         public void Release_HidesTheToastsOfEveryIdAndEmptiesBothMaps()
         {
             pelravelToastNotification toast = OnWindows10();
-            toast.Show("App.A", "/tmp/a.png", "One");
-            toast.Show("App.B", "/tmp/b.png", "Two");
+            toast.Show("App.A", image, "One");
+            toast.Show("App.B", image, "Two");
 
             toast.Release();
 
@@ -88,14 +90,17 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("", "/tmp/a.png", "Text", ErrorCode.ApplicationId_Failed)]
+        [InlineData("", "image", "Text", ErrorCode.ApplicationId_Failed)]
         [InlineData("App.A", "", "Text", ErrorCode.ImagePath_Failed)]
-        [InlineData("App.A", "/tmp/a.png", "\\n", ErrorCode.ContentText_Failed)]
+        [InlineData("App.A", null, "Text", ErrorCode.ImagePath_Failed)]
+        [InlineData("App.A", "/missing/pic.png", "Text", ErrorCode.ImagePath_Failed)]
+        [InlineData("App.A", "image", "\\n", ErrorCode.ContentText_Failed)]
         public void Show_WithMissingInput_ReturnsFalseWithItsErrorCode(string appId, string imagePath, string text, ErrorCode expected)
         {
             pelravelToastNotification toast = OnWindows10();
 
-            Assert.False(toast.Show(appId, imagePath, text));
+            // "image" stands for the existing picture.
+            Assert.False(toast.Show(appId, imagePath == "image" ? image : imagePath, text));
 
             Assert.Equal(expected, toast.ErrorCode);
             Assert.Empty(Lines("Show"));
@@ -106,7 +111,7 @@ namespace Tests
         {
             pelravelToastNotification toast = new pelravelToastNotification();
 
-            Assert.False(toast.Show("App.A", "/tmp/a.png", "Text"));
+            Assert.False(toast.Show("App.A", image, "Text"));
 
             Assert.Equal(ErrorCode.NotSupported, toast.ErrorCode);
             Assert.Empty(toast.dToastNotifiers);

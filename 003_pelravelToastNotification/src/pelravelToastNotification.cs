@@ -129,10 +129,10 @@ namespace pelravel.Toast.Notification
 
                 if (toastTemplate != null)
                 {
-                    if (_sImagePath != string.Empty || _sImagePath != "" || File.Exists(_sImagePath))
+                    if (_sImagePath != null && _sImagePath != "" && File.Exists(_sImagePath))
                     {
                         ((XmlDocument)toastTemplate).GetElementsByTagName("image")[0].Attributes.GetNamedItem("src").NodeValue = new Uri(_sImagePath).AbsoluteUri;
-                        if (_sContentText != string.Empty || _sContentText != "")
+                        if (_sContentText != null && _sContentText != "")
                         {
                             // Escaped "\r" and "\n" sequences are turned into real line breaks,
                             // and empty pieces are dropped. For example "A\nB\n\nC" gives three

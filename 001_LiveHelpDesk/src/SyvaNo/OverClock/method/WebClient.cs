@@ -68,11 +68,11 @@ namespace SyvaNo.OverClock.method
                 requestStream.Close();
 
                 //read
-                System.Net.WebResponse response = request.GetResponse();
+                using System.Net.WebResponse response = request.GetResponse();
                 // The request stream variable is reused for the response stream; both are closed
                 // before decoding.
                 requestStream = response.GetResponseStream();
-                StreamReader reader = new StreamReader(requestStream);
+                using StreamReader reader = new StreamReader(requestStream);
                 // responseResult is a JSON string
                 string responseResult = reader.ReadToEnd();
                 reader.Close();
@@ -88,6 +88,7 @@ namespace SyvaNo.OverClock.method
             }
             catch (WebException e)
             {
+                e.Response?.Close();
                 // Statuses not listed here leave sWebException as "", the same value it had before
                 // the request.
                 switch (e.Status)
