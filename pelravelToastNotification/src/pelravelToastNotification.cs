@@ -102,19 +102,18 @@ namespace pelravel.Toast.Notification
                 // id.
                 if (dToastNotifiers.ContainsKey(_sAppId) == false)
                 {
-                    object Notifier = ToastNotificationManager.CreateToastNotifier(_sAppId);
-                    dToastNotifiers.Add(_sAppId, Notifier);
+                    dToastNotifiers.Add(_sAppId, ToastNotificationManager.CreateToastNotifier(_sAppId));
                 }
 
-                object toastTemplate = null,
-                       toast = null;
+                XmlDocument toastTemplate = null;
+                ToastNotification toast = null;
 
                 // A fresh template document is loaded for every toast, so each toast gets its own
                 // image and text and earlier toasts are not changed.
                 if (dToastToastList.ContainsKey(_sAppId) == false)
                 {
                     toastTemplate = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText03);
-                    toast = new ToastNotification((XmlDocument)toastTemplate);
+                    toast = new ToastNotification(toastTemplate);
 
                     // The toast is stored before its image and text are checked, so a toast that
                     // fails validation still stays in the list and is passed to Hide later.
@@ -123,7 +122,7 @@ namespace pelravel.Toast.Notification
                 else
                 {
                     toastTemplate = ToastNotificationManager.GetTemplateContent(ToastTemplateType.ToastImageAndText03);
-                    toast = new ToastNotification((XmlDocument)toastTemplate);
+                    toast = new ToastNotification(toastTemplate);
                     dToastToastList[_sAppId].Add(toast);
                 }
 
@@ -131,20 +130,20 @@ namespace pelravel.Toast.Notification
                 {
                     if (_sImagePath != null && _sImagePath != "" && File.Exists(_sImagePath))
                     {
-                        ((XmlDocument)toastTemplate).GetElementsByTagName("image")[0].Attributes.GetNamedItem("src").NodeValue = new Uri(_sImagePath).AbsoluteUri;
+                        toastTemplate.GetElementsByTagName("image")[0].Attributes.GetNamedItem("src").NodeValue = new Uri(_sImagePath).AbsoluteUri;
                         if (_sContentText != null && _sContentText != "")
                         {
                             // Escaped "\r" and "\n" sequences are turned into real line breaks,
                             // and empty pieces are dropped. For example "A\nB\n\nC" gives three
                             // lines: A, B and C.
                             string[] sContent = _sContentText.Replace("\\r", "\r").Replace("\\n", "\n").Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                            Windows.Data.Xml.Dom.XmlNodeList texts = ((XmlDocument)toastTemplate).GetElementsByTagName("text");
+                            XmlNodeList texts = toastTemplate.GetElementsByTagName("text");
                             // Lines are matched to the template's text elements in order; extra
                             // lines beyond the number of text elements are ignored.
                             for (int i = 0; i < texts.Count; i++)
                             {
                                 if (sContent.Count() > i)
-                                    texts[i].AppendChild(((XmlDocument)toastTemplate).CreateTextNode(sContent[i]));
+                                    texts[i].AppendChild(toastTemplate.CreateTextNode(sContent[i]));
                             }
 
                             // A text made only of line breaks splits into nothing and counts as

@@ -120,8 +120,7 @@ namespace LiveHelpDesk
 
                 // Ceiling of Count/10, e.g. 25 items give 3 pages, 20 items give 2.
                 int iPageCount = (faqList.Count % 10 == 0) ? faqList.Count / 10 : faqList.Count / 10 + 1;
-                List<FAQ_Item> faqAll = new List<FAQ_Item>(faqList);
-                if (faqAll.Count == 0)
+                if (faqList.Count == 0)
                 {
                     return;
                 }
@@ -142,7 +141,7 @@ namespace LiveHelpDesk
                     pageElement.SetAttribute("PageID", iPage.ToString());
                     root.AppendChild(pageElement);
 
-                    foreach (FAQ_Item item in faqAll)
+                    foreach (FAQ_Item item in faqList)
                     {
                         if (item.page != iPage)
                         {
